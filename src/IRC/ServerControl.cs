@@ -89,7 +89,8 @@ namespace IRC {
 						
 						xStream = new NetworkStream(xSocket);
 						Reader = new StreamReader(xStream, Encoding.Default);
-						Writer = new StreamWriter(xStream, Encoding.Default);
+						// No byte order mark: where the default encoding is UTF-8 (Mono) it would spoil the first line.
+						Writer = new StreamWriter(xStream, new UTF8Encoding(false));
 						// AutoFlush sends each protocol line as soon as it is written.
 						Writer.AutoFlush = true;
 						
