@@ -1610,14 +1610,15 @@ namespace IRC
                 {
                     Form form = (Form)Windows[num];
                     // The form can already be disposing when this call comes from its own Disposed
-                    // handler, through CloseWindow. It is not disposed a second time.
-                    if (form != null && !form.Disposing)
+                    // handler, through CloseWindow. It is not disposed a second time (Mono reports
+                    // that state as IsDisposed).
+                    if (form != null && !form.Disposing && !form.IsDisposed)
                     {
                         form.Dispose();
                     }
                     // Checked again because disposing the form can run handlers that change
-                    // Windows.
-                    if (num < Windows.Count)
+                    // Windows: CloseWindow's own RemoveWindow may have taken the form out already.
+                    if (num < Windows.Count && Windows[num] == form)
                     {
                         Windows.RemoveAt(num);
                     }
@@ -1642,10 +1643,11 @@ namespace IRC
                         ToolStripControlHost lbl = (System.Windows.Forms.ToolStripControlHost)mainForm.toolStrip1.Items[i];
                         if (lbl != null && lbl.Name.ToLower() == _Name.ToLower())
                         {
-                            if (!lbl.Name.StartsWith("#") && !lbl.Name.StartsWith("!"))
+                            if (!lbl.Name.StartsWith("#") && !lbl.Name.StartsWith("!") && i > 0 && mainForm.toolStrip1.Items[i - 1].Name == "sep")
                             {
-                                // Disposing the item before the button removes it from the
-                                // collection, so the later items shift down by one.
+                                // A separator before a server button goes with it. Disposing it
+                                // removes it from the collection, so the later items shift down
+                                // by one.
                                 mainForm.toolStrip1.Items[i - 1].Dispose();
                             }
                             lbl.Dispose();
