@@ -2688,7 +2688,9 @@ namespace IRC
             if (!mainForm.InterFaceChange)
             {
                 Form form = (Form)Sender;
-                if (form != null)
+                // Mono raises Disposed twice when a form is closed; the second time its window is
+                // gone already.
+                if (form != null && CheckWindow(form.Name))
                 {
                     string Name = form.Name;
                     string[] cElement = Name.Split('¦');
@@ -2705,7 +2707,9 @@ namespace IRC
                         serverName = cElement[0];
                     }
 
-                    if (Name != null && mainForm.serverControl.IsConnected(serverName))
+                    // The window goes whether or not its server is connected; only the PART and
+                    // the disconnect need the connection.
+                    if (Name != null)
                     {
                         if (Name.StartsWith("#"))
                         {
