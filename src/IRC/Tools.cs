@@ -161,13 +161,13 @@ namespace IRC {
 			bool _Permission = true;
 			
 			// With LogMakeFolder the path is LogFolder\irc.net\#chan.txt. Without it the path is
-			// LogFolder\irc.net - #chan.txt.
+			// LogFolder\irc.net - #chan.txt (with "/" where the system separates folders so).
 			if(mainForm.LogMakeFolder) {
-				_fld = mainForm.LogFolder + "\\" + _Server_;
-				_Logfile = _fld + "\\" + _Channel + ".txt";
+				_fld = mainForm.LogFolder + Path.DirectorySeparatorChar + _Server_;
+				_Logfile = _fld + Path.DirectorySeparatorChar + _Channel + ".txt";
 			} else {
 				_fld = mainForm.LogFolder;
-				_Logfile = _fld + "\\" + _Server_ + " - " + _Channel + ".txt";
+				_Logfile = _fld + Path.DirectorySeparatorChar + _Server_ + " - " + _Channel + ".txt";
 			}
 
 			DirectoryInfo di = new DirectoryInfo(_fld);
