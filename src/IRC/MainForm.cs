@@ -227,6 +227,11 @@ namespace IRC {
 				}
 			}
 			rtf.Append("}");
+			// Mono drops the formatting of text set before the box has a handle, as the boxes of
+			// windows made by a layout change have not.
+			if(!rtb.IsHandleCreated) {
+				rtb.Handle.ToString();
+			}
 			rtb.Rtf = rtf.ToString();
 			rtb.SelectionStart = rtb.TextLength;
 			rtb.ScrollToCaret();
