@@ -102,6 +102,8 @@ namespace IRC {
 		
 		protected override void Dispose(bool disposing) {
 			Application.RemoveMessageFilter(this);
+			// The windows go with the main form: their close events must not close it again.
+			InterFaceChange = true;
 			base.Dispose(disposing);
 		}
 		

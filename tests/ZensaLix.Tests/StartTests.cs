@@ -20,7 +20,7 @@ namespace ZensaLix.Tests {
 				Assert.True(windows.IsMdiContainer);
 				Assert.Single(windows.MdiChildren);
 				Assert.Equal("server", windows.MdiChildren[0].Name);
-				Assert.Equal(1, windows.toolStrip1.Items.Count); Assert.Equal("server", windows.toolStrip1.Items[0].Name); Assert.Equal(" Server", windows.toolStrip1.Items[0].Text);
+				Assert.Single(windows.toolStrip1.Items); Assert.Equal("server", windows.toolStrip1.Items[0].Name); Assert.Equal(" Server", windows.toolStrip1.Items[0].Text);
 				Assert.Same(windows.SendButton, windows.MdiChildren[0].AcceptButton);
 			}
 			Settings.Default.UseTabs = true;

@@ -1,0 +1,129 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using IRC;
+using Xunit;
+
+namespace ZensaLix.Tests {
+	public class ChannelTests {
+		private const string Chan = "#test¦server";
+		
+		private static void Join(MainForm form, string channel) {
+			form.ParseInput(":irc.test 001 Me :Welcome", "server");
+			form.ParseInput(":Me!me@host JOIN :" + channel, "server");
+			form.ParseInput(":irc.test 353 Me = " + channel + " :@op +voice plain Me", "server");
+			form.ParseInput(":irc.test 366 Me " + channel + " :End of NAMES list", "server");
+		}
+		
+		private static string Members(MainForm form) {
+			return string.Join(" ", form.windowControl.GetListBox(Chan).Items.Cast<object>().Select(o => o.ToString()).OrderBy(s => s, StringComparer.Ordinal));
+		}
+		
+		[Fact]
+		public void JoinNamesModeAndPartFollowTheMemberList() {
+			using(MainForm form = Ui.Start(true)) {
+				Join(form, "#Test");
+				Assert.Equal(" #Test", form.windowControl.GetWindowText(Chan));
+				Assert.Equal("+voice @op Me plain", Members(form));
+				form.ParseInput(":op!o@h MODE #Test +o-v plain voice", "server");
+				Assert.Equal("@op @plain Me voice", Members(form));
+				form.ParseInput(":plain!p@h PART #Test :bye", "server");
+				Assert.Equal("@op Me voice", Members(form));
+			}
+		}
+		
+		[Fact]
+		public void OthersJoinChangeNickQuitAndLaterNamesOnlyShow() {
+			using(MainForm form = Ui.Start(true)) {
+				Join(form, "#test");
+				form.ParseInput(":new!ident@some.host JOIN :#test", "server");
+				ChannelControl.User user = (ChannelControl.User) form.Channel(Chan).Users["new"];
+				Assert.Equal("some.host", user.Host);
+				form.ParseInput(":new!ident@some.host NICK :Newer", "server");
+				Assert.Equal("+voice @op Me Newer plain", Members(form));
+				form.ParseInput(":irc.test 352 Me #test ~id real.host irc.test Newer H :0 Real Name", "server");
+				Assert.Equal("real.host Real Name", user.Host + " " + user.RealName);
+				form.ParseInput(":Newer!ident@some.host QUIT :gone", "server");
+				form.ParseInput(":op!o@h KICK #test voice :out", "server");
+				form.ParseInput(":irc.test 353 Me = #test :@op extra", "server");
+				Assert.Equal("@op Me plain", Members(form));
+				Assert.Contains("Names #test: @op extra", Ui.Text(form, Chan));
+			}
+		}
+		
+		[Fact]
+		public void TopicAndModeFlagsReachTheTopicBoxAndModerateMenu() {
+			using(MainForm form = Ui.Start(true)) {
+				Join(form, "#test");
+				form.ParseInput(":irc.test 332 Me #test :Old topic", "server");
+				form.ParseInput(":irc.test 333 Me #test op 0", "server");
+				Assert.Equal("op", form.Channel(Chan).TopicSetBy);
+				form.ParseInput(":op!o@h TOPIC #test :New topic", "server");
+				Assert.Equal("New topic", form.windowControl.GetTopicTextBox(Chan).Text);
+				form.ParseInput(":irc.test 324 Me #test +stl 10", "server");
+				form.ParseInput(":op!o@h MODE #test +mk-s key", "server");
+				Menu.MenuItemCollection moderate = form.windowControl.GetRichTextBox(Chan).ContextMenu.MenuItems["Moderate"].MenuItems;
+				Assert.Equal("Moderated Only ops set Topic", string.Join(" ", moderate.Cast<MenuItem>().Where(m => m.Checked).Select(m => m.Text)));
+			}
+		}
+		
+		[Fact]
+		public void OwnPartOrKickClosesOnlyThatWindowInBothLayouts() {
+			foreach(bool useTabs in new[] { true, false }) {
+				using(MainForm form = Ui.Start(useTabs)) {
+					Join(form, "#a");
+					Join(form, "#b");
+					Join(form, "#c");
+					form.ParseInput(":bob!b@h PRIVMSG Me :hi", "server");
+					form.ParseInput(":Me!me@host PART #a", "server");
+					form.ParseInput(":op!o@h KICK #b Me :out", "server");
+					form.ParseOutput("/close", "#c¦server");
+					Assert.Equal(2, form.windowControl.GetWindowCount());
+					Assert.Equal("server !bob¦server", form.windowControl.GetWindowFromInt(0) + " " + form.windowControl.GetWindowFromInt(1));
+					Assert.Null(form.Channel("#a¦server"));
+					Assert.Contains("You were kicked from #b by op (out)", Ui.Text(form, "server"));
+				}
+			}
+		}
+		
+		[Fact]
+		public void OperatorCommandsSendTheirLines() {
+			using(FakeServer server = new FakeServer()) {
+				MainForm form = server.Form;
+				server.Send(":Me!me@host JOIN :#test");
+				server.Expect("MODE #test");
+				server.Expect("WHO #test");
+				server.Send(":irc.test 353 Me = #test :@op +voice plain Me");
+				server.Send(":bad!b@bad.host JOIN :#test");
+				Ui.Until(() => form.Channel("#test¦127.0.0.1") != null && form.Channel("#test¦127.0.0.1").Users.Count == 5);
+				string chan = "#test¦127.0.0.1";
+				string[,] sent = {
+					{ "/join other", "JOIN #other" },
+					{ "/op plain", "MODE #test +o plain" },
+					{ "/devoice voice", "MODE #test -v voice" },
+					{ "/kick plain go", "KICK #test plain :go" },
+					{ "/ban bad", "MODE #test +b *!*@bad.host" },
+					{ "/kickban plain", "MODE #test +b plain!*@*" },
+					{ "", "KICK #test plain :" },
+					{ "/banlist", "MODE #test +b" },
+					{ "/unban *!*@bad.host", "MODE #test -b *!*@bad.host" },
+					{ "/mode #test plain +h", "MODE #test +h plain" },
+					{ "/topic A topic", "TOPIC #test :A topic" },
+					{ "/invite friend", "INVITE friend #test" },
+					{ "/names", "NAMES #test" },
+				};
+				for(int i = 0; i < sent.GetLength(0); i++) {
+					if(sent[i, 0] != "") {
+						form.ParseOutput(sent[i, 0], chan);
+					}
+					Assert.Equal(sent[i, 1], server.Expect(sent[i, 1].Split(' ')[0]));
+				}
+				form.ParseOutput("/fuckup", chan);
+				Assert.Equal("MODE #test -o op", server.Expect("MODE"));
+				Assert.Equal("MODE #test -v voice", server.Expect("MODE"));
+				form.ParseOutput("/fuckem", chan);
+				Assert.Equal(4, Enumerable.Range(0, 4).Select(n => server.Expect("KICK")).Count(l => !l.Contains(" Me ")));
+			}
+		}
+	}
+}
