@@ -328,7 +328,7 @@ namespace IRC {
 					serverControl.SendRaw("PONG :" + text, _Server);
 					break;
 				case "PONG":
-					Show(null, "Ping reply from " + nick + Lag(text), ReplyWindow(_Server), 16);
+					Show(null, "Ping reply from " + nick + (Lag(text) != "" ? " (" + Lag(text) + ")" : ""), ReplyWindow(_Server), 16);
 					break;
 				case "001":
 					UserNicks[_Server] = p[0];
@@ -514,10 +514,10 @@ namespace IRC {
 			windowControl.SetSelectedWindow(ServerOf(_Key));
 		}
 		
-		/* " (N seconds)" when _Stamp is a time from DateToUnixTime. */
+		/* "N seconds" since _Stamp, a time from DateToUnixTime; empty when it is none. */
 		private string Lag(string _Stamp) {
 			int sent;
-			return int.TryParse(_Stamp.Trim(), out sent) ? " (" + (tools.DateToUnixTime() - sent) + " seconds)" : "";
+			return int.TryParse(_Stamp.Trim(), out sent) ? (tools.DateToUnixTime() - sent) + " seconds" : "";
 		}
 		
 		/* CTCP requests are answered by NOTICE; replies come as NOTICE and are shown. */
@@ -527,7 +527,7 @@ namespace IRC {
 			string arg = space > -1 ? _Ctcp.Substring(space + 1) : "";
 			
 			if(_Command == "NOTICE") {
-				Show(null, "[" + _Nick + " " + word + " reply]: " + (word == "PING" ? Lag(arg).Trim(' ', '(', ')') : arg), _Window, 20);
+				Show(null, "[" + _Nick + " " + word + " reply]: " + (word == "PING" ? Lag(arg) : arg), _Window, 20);
 				return;
 			}
 			switch(word) {
