@@ -3385,7 +3385,9 @@ namespace IRC
         private void Messages_MouseClick(Object Sender, EventArgs e)
         {
             RichTextBox rt = (RichTextBox)Sender;
-            if (rt != null)
+            // Under Mono the button-up comes after the context menu, whose Close may have taken
+            // the box out of its window already.
+            if (rt != null && rt.FindForm() != null)
             {
                 // Focus goes back to the input box only when no text is selected, so a selection
                 // can still be copied.

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using IRC;
 using Xunit;
@@ -82,6 +83,26 @@ namespace ZensaLix.Tests {
 					Assert.Equal("server !bob¦server", form.windowControl.GetWindowFromInt(0) + " " + form.windowControl.GetWindowFromInt(1));
 					Assert.Null(form.Channel("#a¦server"));
 					Assert.Contains("You were kicked from #b by op (out)", Ui.Text(form, "server"));
+				}
+			}
+		}
+		
+		[Fact]
+		public void MessageMenuCloseThenTheBoxMouseUpClosesOnlyThatWindowInBothLayouts() {
+			foreach(bool useTabs in new[] { true, false }) {
+				using(FakeServer server = new FakeServer(useTabs)) {
+					MainForm form = server.Form;
+					server.Send(":Me!me@host JOIN :#a");
+					server.Send(":Me!me@host JOIN :#b");
+					Ui.Until(() => form.Channel("#b¦127.0.0.1") != null);
+					RichTextBox box = form.windowControl.GetRichTextBox("#b¦127.0.0.1");
+					box.ContextMenu.MenuItems.Cast<MenuItem>().First(m => m.Text == "Close").PerformClick();
+					// Mono raises the box's MouseUp after the Click of its context menu.
+					typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0) });
+					Assert.Equal("PART #b :Closing window", server.Expect("PART"));
+					form.ParseOutput("/raw PING once", FakeServer.Key);
+					Assert.Equal("PING once", server.Expect("P"));
+					Assert.Equal("127.0.0.1 #a¦127.0.0.1", form.windowControl.GetWindowFromInt(0) + " " + form.windowControl.GetWindowFromInt(1));
 				}
 			}
 		}
