@@ -93,6 +93,9 @@ namespace IRC {
 			if(m.Msg == 0x100 && (Keys) m.WParam.ToInt32() == Keys.Return && Control.ModifierKeys == Keys.None && control is TextBox) {
 				Form form = control.FindForm();
 				if(form != null && form != this && form.AcceptButton == SendButton) {
+					// Without a window manager Mono does not activate a window of its own when it
+					// is clicked, so the window Enter was pressed in is selected first.
+					windowControl.ChangeFocus(form, EventArgs.Empty);
 					SendButton.PerformClick();
 					return true;
 				}

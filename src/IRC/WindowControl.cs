@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using System.Diagnostics;
+using System.Reflection;
 using System.Runtime.InteropServices;
 
 namespace IRC
@@ -2386,6 +2387,7 @@ namespace IRC
                     // visible and normal, so it does not vanish as a top-level window.
                     if (form.MdiParent == null)
                     {
+                        form.Visible = false;
                         form.ShowInTaskbar = false;
                         form.MdiParent = (MainForm)mainForm;
                     }
@@ -2399,9 +2401,24 @@ namespace IRC
                         {
                             form.WindowState = FormWindowState.Normal;
                         }
+                        form.Visible = false;
+                        // Mono keeps the handlers that the form's MDI window manager put on it, and
+                        // they throw once it has no MDI parent (when it is shown, moved, resized or
+                        // retitled), so they are taken off first. Windows has no such field.
+                        FieldInfo managerField = typeof(Form).GetField("window_manager", BindingFlags.Instance | BindingFlags.NonPublic);
+                        object manager = (managerField != null) ? managerField.GetValue(form) : null;
+                        string[] handlers = { "Closed", "FormClosed", "TextChanged", "FormTextChangedHandler", "SizeChanged", "FormSizeChangedHandler", "LocationChanged", "FormLocationChangedHandler", "VisibleChanged", "FormVisibleChangedHandler" };
+                        for (int i = 0; manager != null && i < handlers.Length; i += 2)
+                        {
+                            EventInfo handler = typeof(Form).GetEvent(handlers[i]);
+                            handler.RemoveEventHandler(form, Delegate.CreateDelegate(handler.EventHandlerType, manager, handlers[i + 1]));
+                        }
                         form.ShowInTaskbar = true;
                         form.MdiParent = null;
                     }
+                    // The form changes parent hidden and is shown again after: under Mono a box
+                    // that had the focus while its window was made anew takes no keys after.
+                    form.Visible = true;
                 }
             }
         }

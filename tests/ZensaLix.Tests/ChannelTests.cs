@@ -108,6 +108,35 @@ namespace ZensaLix.Tests {
 		}
 		
 		[Fact]
+		public void DockUndockTwiceFromTheButtonMenuKeepsTheChannelUsable() {
+			using(FakeServer server = new FakeServer(false)) {
+				MainForm form = server.Form;
+				string chan = "#d¦127.0.0.1";
+				server.Send(":Me!me@host JOIN :#d");
+				Ui.Until(() => form.Channel(chan) != null);
+				Form window = form.windowControl.GetRichTextBox(chan).FindForm();
+				TextBox input = form.windowControl.GetInputTextBox(chan);
+				MenuItem dock = ((ToolStripControlHost) form.toolStrip1.Items[chan]).Control.ContextMenu.MenuItems.Cast<MenuItem>().First(m => m.Text == "Dock/Undock");
+				foreach(bool docked in new[] { false, true }) {
+					input.Focus();
+					dock.PerformClick();
+					Application.DoEvents();
+					Assert.Equal(docked, window.IsMdiChild);
+					// Its input box gives up and takes the focus again, so keys reach it.
+					form.windowControl.GetInputTextBox(FakeServer.Key).Focus();
+					Assert.False(input.Focused);
+					Assert.True(input.Focus());
+				}
+				// Enter in the window sends its line, though another window was selected.
+				form.windowControl.SetSelectedWindow(FakeServer.Key);
+				input.Text = "from its window";
+				Message enter = Message.Create(input.Handle, 0x100, (IntPtr) Keys.Return, IntPtr.Zero);
+				Assert.True(form.PreFilterMessage(ref enter));
+				Assert.Equal("PRIVMSG #d :from its window", server.Expect("PRIVMSG"));
+			}
+		}
+		
+		[Fact]
 		public void OperatorCommandsSendTheirLines() {
 			using(FakeServer server = new FakeServer()) {
 				MainForm form = server.Form;
