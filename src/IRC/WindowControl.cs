@@ -2018,7 +2018,7 @@ namespace IRC
                         }
                         if (!form.Visible)
                         {
-                            form.Visible = true;
+                            ShowHiddenForm(form);
                         }
                         form.Activate();
                     }
@@ -2048,7 +2048,7 @@ namespace IRC
                     {
                         if (!form.Visible)
                         {
-                            form.Visible = true;
+                            ShowHiddenForm(form);
                         }
                         if (form.WindowState == FormWindowState.Minimized)
                         {
@@ -2866,7 +2866,7 @@ namespace IRC
                             {
                                 if (!form.Visible)
                                 {
-                                    form.Visible = true;
+                                    ShowHiddenForm(form);
                                 }
                                 else
                                 {
@@ -2975,7 +2975,7 @@ namespace IRC
                         form.WindowState = FormWindowState.Normal;
                         // A minimized MDI child was hidden by Form_Resize, so restoring it also
                         // has to make it visible.
-                        if (form.IsMdiChild && !form.Visible) form.Visible = true;
+                        if (form.IsMdiChild && !form.Visible) ShowHiddenForm(form);
                     }
                 }
             }
@@ -3392,6 +3392,19 @@ namespace IRC
                     f.Visible = false;
                 }
             }
+        }
+
+        /// <summary>
+        /// Shows a hidden window in front of the others
+        /// </summary>
+        /// <param name="_Form">Hidden form</param>
+        private void ShowHiddenForm(Form _Form)
+        {
+            _Form.Visible = true;
+            // Mono brings an MDI child to the front before it is shown again, where the raise
+            // does not take, so it stays behind the window that was in front. It is raised anew.
+            _Form.SendToBack();
+            _Form.BringToFront();
         }
 
         /// <summary>
