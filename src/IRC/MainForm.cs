@@ -122,10 +122,13 @@ namespace IRC {
 			this.toolStrip1.GripStyle = ToolStripGripStyle.Hidden;
 			this.toolStrip1.CanOverflow = false;
 			// Mono does not size a label hosted on a tool strip; give it room for its text and the
-			// sunken border that marks the active window.
+			// sunken border that marks the active window. A label made while the strip is shown
+			// sits centred in its item at no size, and when it grows Mono moves the label but leaves
+			// its window there, under the next button: it starts at its item's corner instead.
 			this.toolStrip1.ItemAdded += new ToolStripItemEventHandler(delegate(object sender, ToolStripItemEventArgs e) {
 				if(e.Item is ToolStripControlHost) {
 					Control label = ((ToolStripControlHost) e.Item).Control;
+					label.Location = e.Item.Bounds.Location;
 					label.MinimumSize = label.PreferredSize + new Size(4, 4);
 				}
 			});

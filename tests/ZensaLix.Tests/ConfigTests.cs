@@ -27,6 +27,9 @@ namespace ZensaLix.Tests {
 					Apply(form, false, "Saved");
 					Assert.True(form.IsMdiContainer);
 					Assert.Equal(new[] { "server", Chan }, form.MdiChildren.Select(f => f.Name).ToArray());
+					Application.DoEvents();
+					Control[] buttons = form.toolStrip1.Items.Cast<ToolStripControlHost>().Select(item => item.Control).ToArray();
+					Assert.True(buttons[0].Right <= buttons[1].Left);
 					Apply(form, true, "Saved");
 					Assert.False(form.IsMdiContainer);
 					Assert.Equal(2, form.windowControl.GetWindowCount());
