@@ -2417,8 +2417,10 @@ namespace IRC
                         form.MdiParent = null;
                     }
                     // The form changes parent hidden and is shown again after: under Mono a box
-                    // that had the focus while its window was made anew takes no keys after.
+                    // that had the focus while its window was made anew takes no keys after, and
+                    // the message box made anew has lost its colours, so it is drawn again.
                     form.Visible = true;
+                    mainForm.RefreshMessages(form.Name);
                 }
             }
         }

@@ -122,6 +122,7 @@ namespace ZensaLix.Tests {
 					dock.PerformClick();
 					Application.DoEvents();
 					Assert.Equal(docked, window.IsMdiChild);
+					Assert.Contains("\\red0\\green147\\blue0", form.windowControl.GetRichTextBox(chan).Rtf);
 					// Its input box gives up and takes the focus again, so keys reach it.
 					form.windowControl.GetInputTextBox(FakeServer.Key).Focus();
 					Assert.False(input.Focused);
