@@ -84,13 +84,13 @@ namespace IRC {
 		}
 		
 		/// <summary>
-		/// Enter in a window of its own clicks SendButton, that window's AcceptButton. Mono's
-		/// forms first make their AcceptButton the active control, which fails for a button on
-		/// another form, so the key is taken here before it gets that far.
+		/// Enter in any control of a window of its own clicks SendButton, that window's
+		/// AcceptButton. Mono's forms first make their AcceptButton the active control, which fails
+		/// for a button on another form, so the key is taken here before it gets that far.
 		/// </summary>
 		public bool PreFilterMessage(ref Message m) {
 			Control control = Control.FromHandle(m.HWnd);
-			if(m.Msg == 0x100 && (Keys) m.WParam.ToInt32() == Keys.Return && Control.ModifierKeys == Keys.None && control is TextBox) {
+			if(m.Msg == 0x100 && (Keys) m.WParam.ToInt32() == Keys.Return && Control.ModifierKeys == Keys.None && control != null) {
 				Form form = control.FindForm();
 				if(form != null && form != this && form.AcceptButton == SendButton) {
 					// Without a window manager Mono does not activate a window of its own when it

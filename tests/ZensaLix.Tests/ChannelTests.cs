@@ -134,6 +134,11 @@ namespace ZensaLix.Tests {
 				Message enter = Message.Create(input.Handle, 0x100, (IntPtr) Keys.Return, IntPtr.Zero);
 				Assert.True(form.PreFilterMessage(ref enter));
 				Assert.Equal("PRIVMSG #d :from its window", server.Expect("PRIVMSG"));
+				// So does Enter in another of its controls.
+				input.Text = "from its member list";
+				enter = Message.Create(form.windowControl.GetListBox(chan).Handle, 0x100, (IntPtr) Keys.Return, IntPtr.Zero);
+				Assert.True(form.PreFilterMessage(ref enter));
+				Assert.Equal("PRIVMSG #d :from its member list", server.Expect("PRIVMSG"));
 			}
 		}
 		
