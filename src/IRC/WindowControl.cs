@@ -2012,13 +2012,13 @@ namespace IRC
                     {
                         // A minimized MDI child has also been hidden by Form_Resize, so both
                         // states are undone before Activate.
-                        if (form.WindowState == FormWindowState.Minimized)
-                        {
-                            form.WindowState = FormWindowState.Normal;
-                        }
                         if (!form.Visible)
                         {
                             ShowHiddenForm(form);
+                        }
+                        if (form.WindowState == FormWindowState.Minimized)
+                        {
+                            form.WindowState = FormWindowState.Normal;
                         }
                         form.Activate();
                     }
@@ -2973,8 +2973,9 @@ namespace IRC
                     Form form = (Form)Windows[num];
                     if (form != null)
                     {
-                        // Set Form Normal and set Visible in case we've minimized a MDIChild
-                        form.WindowState = FormWindowState.Normal;
+                        // Set Form Normal and set Visible in case we've minimized a MDIChild.
+                        // ShowHiddenForm brings one minimized from its title bar back as it was.
+                        if (!form.IsMdiChild || form.WindowState != FormWindowState.Minimized) form.WindowState = FormWindowState.Normal;
                         // A minimized MDI child was hidden by Form_Resize, so restoring it also
                         // has to make it visible.
                         if (form.IsMdiChild && !form.Visible) ShowHiddenForm(form);
@@ -3393,6 +3394,11 @@ namespace IRC
                 {
                     f.Visible = false;
                 }
+                else if (f.WindowState != FormWindowState.Minimized)
+                {
+                    // The state ShowHiddenForm brings a minimized child back to.
+                    f.Tag = f.WindowState;
+                }
             }
         }
 
@@ -3402,11 +3408,26 @@ namespace IRC
         /// <param name="_Form">Hidden form</param>
         private void ShowHiddenForm(Form _Form)
         {
+            // A child minimized from its title bar is still minimized, and shown so Form_Resize
+            // hides it again: it gets the state it had first. Mono leaves it at its icon's place
+            // when made normal, though its Bounds still read the place it had (on Windows they
+            // read the icon's).
+            if (_Form.WindowState == FormWindowState.Minimized)
+            {
+                Rectangle bounds = _Form.Bounds;
+                _Form.WindowState = (_Form.Tag is FormWindowState) ? (FormWindowState)_Form.Tag : FormWindowState.Normal;
+                if (_Form.WindowState == FormWindowState.Normal && Type.GetType("Mono.Runtime") != null)
+                {
+                    _Form.Bounds = bounds;
+                }
+            }
             _Form.Visible = true;
             // Mono brings an MDI child to the front before it is shown again, where the raise
             // does not take, so it stays behind the window that was in front. It is raised anew.
             _Form.SendToBack();
             _Form.BringToFront();
+            // Shown maximized, it is not activated again and its input box has no focus.
+            ChangeFocus(_Form, EventArgs.Empty);
         }
 
         /// <summary>

@@ -143,6 +143,35 @@ namespace ZensaLix.Tests {
 		}
 		
 		[Fact]
+		public void WindowMinimizedFromItsTitleBarComesBackAsItWasFromItsButtonAndRestore() {
+			using(MainForm form = Ui.Start(false)) {
+				Join(form, "#a");
+				form.ParseInput(":bob!b@h PRIVMSG Me :hi", "server");
+				Form window = form.windowControl.GetRichTextBox("!bob¦server").FindForm();
+				Label button = (Label) ((ToolStripControlHost) form.toolStrip1.Items["!bob¦server"]).Control;
+				MenuItem restore = button.ContextMenu.MenuItems.Cast<MenuItem>().First(m => m.Text == "Restore");
+				foreach(FormWindowState state in new[] { FormWindowState.Normal, FormWindowState.Maximized }) {
+					foreach(bool fromButton in new[] { true, false }) {
+						window.WindowState = state;
+						Application.DoEvents();
+						System.Drawing.Size size = window.Size;
+						window.WindowState = FormWindowState.Minimized;
+						Application.DoEvents();
+						Assert.False(window.Visible);
+						if(fromButton) {
+							typeof(Control).GetMethod("OnMouseClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+						} else {
+							restore.PerformClick();
+						}
+						Application.DoEvents();
+						Assert.True(window.Visible && form.windowControl.GetInputTextBox("!bob¦server").Focused);
+						Assert.Equal(state + " " + size, window.WindowState + " " + window.Size);
+					}
+				}
+			}
+		}
+		
+		[Fact]
 		public void OperatorCommandsSendTheirLines() {
 			using(FakeServer server = new FakeServer()) {
 				MainForm form = server.Form;
