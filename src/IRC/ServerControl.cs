@@ -20,8 +20,9 @@ namespace IRC {
 		
 		public ServerControl(MainForm _mainForm) {
 			this.mainForm = _mainForm;
-			this.Sockets = new Hashtable();
-			this.StreamWriters = new Hashtable();
+			// The network threads and the UI thread both add and remove entries.
+			this.Sockets = Hashtable.Synchronized(new Hashtable());
+			this.StreamWriters = Hashtable.Synchronized(new Hashtable());
 		}
 		
 		/// <summary>
@@ -54,8 +55,9 @@ namespace IRC {
 						mainForm.Invoke((MethodInvoker) delegate { mainForm.Show(null, "Unknown host...", _Window, 0); });
 				} else {
 					try {
-						// Only the first resolved address is used.
-						ipAddress = Dns.GetHostEntry(_Host).AddressList[0];
+						// The first IPv4 address is used, else the first address of any kind.
+						IPAddress[] addresses = Dns.GetHostEntry(_Host).AddressList;
+						ipAddress = Array.Find(addresses, delegate (IPAddress address) { return address.AddressFamily == AddressFamily.InterNetwork; }) ?? addresses[0];
 					}
 					catch(SocketException) {
 						DoConnect = false;
@@ -66,7 +68,7 @@ namespace IRC {
 				/// Connect
 				if(DoConnect) {
 					xIPEnd = new IPEndPoint(ipAddress, _Port);
-					xSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+					xSocket = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 					
 					// The window is registered before connecting, so _Window must not already be
 					// in Sockets. Hashtable.Add throws on a duplicate key.
@@ -81,6 +83,9 @@ namespace IRC {
 					}
 					catch(SocketException) {
 						Connected = false;
+						// A failed attempt no longer counts as connected.
+						this.Sockets.Remove(_Window);
+						xSocket.Close();
 						mainForm.Invoke((MethodInvoker) delegate { mainForm.Show(null, "Connection failed.", _Window, 0); });
 					}
 					
@@ -111,9 +116,12 @@ namespace IRC {
 								InputLine = Reader.ReadLine();
 							}
 							catch {
-								// A read error counts as no line; the loop condition then checks
-								// the connection.
+								// A read error counts as the end of the connection.
 								InputLine = null;
+							}
+							// ReadLine gives null once the server has closed the connection.
+							if(InputLine == null) {
+								break;
 							}
 							
 							if(InputLine != null && InputLine.Length > 0 && InputLine.Trim() != "") {

@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using IRC;
 using Xunit;
 
@@ -13,6 +15,16 @@ namespace ZensaLix.Tests {
 				Assert.Equal("PONG :irc.test", server.Expect("PONG"));
 				server.Form.ParseOutput("/raw WHO x", FakeServer.Key);
 				Assert.Equal("WHO x", server.Expect("WHO"));
+				server.Hangup();
+				Ui.Until(() => Ui.Text(server.Form, FakeServer.Key).EndsWith("Disconnected..."));
+				Assert.False(server.Form.serverControl.IsConnected(FakeServer.Key));
+				// Nothing listens on a port that a stopped listener had.
+				TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+				closed.Start();
+				closed.Stop();
+				server.Form.ParseOutput("/connect 127.0.0.1:" + ((IPEndPoint) closed.LocalEndpoint).Port, FakeServer.Key);
+				Ui.Until(() => Ui.Text(server.Form, FakeServer.Key).EndsWith("Connection failed.\nDisconnected..."));
+				Assert.False(server.Form.serverControl.IsConnected(FakeServer.Key));
 			}
 		}
 		

@@ -82,6 +82,11 @@ namespace ZensaLix.Tests {
 			return line;
 		}
 		
+		/* The server closes the connection. */
+		public void Hangup() {
+			client.Close();
+		}
+		
 		/* Disconnects and waits for the client's reading thread to end before the form goes. */
 		public void Dispose() {
 			if(Form.serverControl.IsConnected(Key)) {
