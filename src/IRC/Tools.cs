@@ -9,6 +9,8 @@ namespace IRC {
 	/// </summary>
 	public class Tools {
 		private MainForm mainForm;
+		// One generator for every cookie: two made in the same clock tick would share a seed.
+		private static Random xRand = new Random();
 		
 		public Tools(MainForm _mainForm) {
 			this.mainForm = _mainForm;
@@ -18,7 +20,6 @@ namespace IRC {
 		/* Random cookies */
 		public string GetRand() {
 			// The result looks like "[12345]"; Next() never returns a negative number.
-			Random xRand = new Random();
 			int Number = xRand.Next();
 			return "[" + Number.ToString() + "]";
 		}
@@ -186,12 +187,14 @@ namespace IRC {
 				if(_Str != null && _Str != "") {
 					if(mainForm.LogUseTime) {
 						string _TimeStr = mainForm.LogTimeFormat;
-						string _Year = DateTime.Now.Year.ToString();
-						string _Month = DateTime.Now.Month.ToString();
-						string _Day = DateTime.Now.Day.ToString();
-						string _Hour = DateTime.Now.Hour.ToString();
-						string _Minute = DateTime.Now.Minute.ToString();
-						string _Second = DateTime.Now.Second.ToString();
+						// Every field comes from the same moment.
+						DateTime _Now = DateTime.Now;
+						string _Year = _Now.Year.ToString();
+						string _Month = _Now.Month.ToString();
+						string _Day = _Now.Day.ToString();
+						string _Hour = _Now.Hour.ToString();
+						string _Minute = _Now.Minute.ToString();
+						string _Second = _Now.Second.ToString();
 						
 						// Hour, minute, second, day and month are padded to two digits. The year
 						// is left as is.
@@ -230,12 +233,11 @@ namespace IRC {
 						_Second = null;
 					}
 					
-					// Write errors are swallowed and the line is lost.
+					// Write errors are swallowed and the line is lost; the file is closed either way.
 					try {
-						StreamWriter sw = File.AppendText(_Logfile);
+						using(StreamWriter sw = File.AppendText(_Logfile)) {
 							sw.WriteLine(_Str);
-						sw.Close();
-						sw = null;
+						}
 					}
 					catch {
 					}
