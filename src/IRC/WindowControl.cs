@@ -335,9 +335,9 @@ namespace IRC
                         }
                         else if (f.Name.StartsWith("!"))
                         {
-                            // This reads the topic box by name, while the layout is still reported
-                            // as tabs. It finds the new tab's box, not the old form's box.
-                            TextBox cTopic2 = GetTopicTextBox(f.Name);
+                            // The old form's own topic box: a lookup by name would find the new
+                            // tab's box, as the layout is already reported as tabs.
+                            TextBox cTopic2 = f.Controls.Count > 2 ? (TextBox)f.Controls[2] : null;
                             if (cTopic2 != null && cTopic2.Text != "")
                             {
                                 if (tabControl.TabPages.ContainsKey(f.Name) && tabControl.TabPages[f.Name].Controls.Count > 2)
@@ -2604,9 +2604,12 @@ namespace IRC
             // its tab rectangle.
             for (int i = 0; i < tabControl.TabCount; i++)
             {
-                _e.Graphics.DrawString(tabControl.TabPages[i].Text,
-                tabControl.TabPages[i].Font, new SolidBrush(tabControl.TabPages[i].ForeColor),
-                tabControl.GetTabRect(i), StringFormat.GenericDefault);
+                using (SolidBrush brush = new SolidBrush(tabControl.TabPages[i].ForeColor))
+                {
+                    _e.Graphics.DrawString(tabControl.TabPages[i].Text,
+                    tabControl.TabPages[i].Font, brush,
+                    tabControl.GetTabRect(i), StringFormat.GenericDefault);
+                }
             }
         }
 
@@ -3446,7 +3449,8 @@ namespace IRC
                 // can still be copied.
                 if (rt.SelectedText == "")
                 {
-                    TextBox tb = GetInputTextBox(rt.FindForm().Name);
+                    // In tab mode the box's form is the main form; the window is the selected tab.
+                    TextBox tb = GetInputTextBox(mainForm.UseTabs ? GetSelectedWindow() : rt.FindForm().Name);
                     if (tb != null)
                     {
                         tb.Focus();
@@ -3466,7 +3470,7 @@ namespace IRC
             if (rt != null)
             {
                 // After any key in the message box, focus goes back to the input box.
-                TextBox tb = GetInputTextBox(rt.FindForm().Name);
+                TextBox tb = GetInputTextBox(mainForm.UseTabs ? GetSelectedWindow() : rt.FindForm().Name);
                 if (tb != null)
                 {
                     tb.Focus();
