@@ -74,7 +74,7 @@ namespace IRC
 				// Every assignment raises TopicChanged, even when the text is unchanged. A handler
 				// must be attached before the first assignment, because the delegate is invoked
 				// without a null check.
-				this.TopicChanged((object)this, new System.EventArgs());
+				this.TopicChanged(this, new System.EventArgs());
 			}
 		}
 		public string TopicSetBy
@@ -166,15 +166,15 @@ namespace IRC
 			bool retVal = false;
 			// This check uses the argument as given, with any sign and original case, so only the
 			// test below can catch a member already keyed by the stripped nick.
-			if (!this._UserList.ContainsKey((object)_User))
+			if (!this._UserList.ContainsKey(_User))
 			{
 				User _UserClass = new User(_User);
 				// Users are keyed by the lower-cased nick with the rank sign stripped, so "@Bob"
 				// and "bob" count as one member. A duplicate returns false and leaves the list box
 				// untouched.
-				if (!this._UserList.ContainsKey((object)_UserClass.Nick.ToLower()))
+				if (!this._UserList.ContainsKey(_UserClass.Nick.ToLower()))
 				{
-					this._UserList.Add((object)_UserClass.Nick.ToLower(),(object)_UserClass);
+					this._UserList.Add(_UserClass.Nick.ToLower(), _UserClass);
 					// The window's member list is found by the lower-cased channel name, "¦", then
 					// the server, e.g. "#chat¦irc.example". Other lookups must build the same key.
 					ListBox channelUserList = this.mainForm.windowControl.GetListBox(this._Name.ToLower() + "¦" + this._Server);
@@ -182,9 +182,9 @@ namespace IRC
 					{
 						// The list box shows the sign and the rank, e.g. "@Bob", so its entries
 						// differ from the hashtable keys.
-						if (!channelUserList.Items.Contains((object)_UserClass.ChannelNick))
+						if (!channelUserList.Items.Contains(_UserClass.ChannelNick))
 						{
-							channelUserList.Items.Add((object)_UserClass.ChannelNick);
+							channelUserList.Items.Add(_UserClass.ChannelNick);
 						}
 					}
 					channelUserList = null;
@@ -197,19 +197,19 @@ namespace IRC
 		{
 			bool retVal = false;
 			// Expects the bare nick without a rank sign; the match ignores case.
-			if (this._UserList.ContainsKey((object)_User.ToLower()))
+			if (this._UserList.ContainsKey(_User.ToLower()))
 			{
 				User _UserClass = (User)this._UserList[_User.ToLower()];
 				ListBox channelUserList = this.mainForm.windowControl.GetListBox(this._Name.ToLower() + "¦" + this._Server);
 				if (channelUserList != null)
 				{
-					if (channelUserList.Items.Contains((object)_UserClass.ChannelNick))
+					if (channelUserList.Items.Contains(_UserClass.ChannelNick))
 					{
-						channelUserList.Items.Remove((object)_UserClass.ChannelNick);
+						channelUserList.Items.Remove(_UserClass.ChannelNick);
 					}
 				}
 				channelUserList = null;
-				this._UserList.Remove((object)_User.ToLower());
+				this._UserList.Remove(_User.ToLower());
 				retVal = true;
 			}
 			return retVal;
@@ -217,7 +217,7 @@ namespace IRC
 		public bool ChangeUserNick(string _User, string _NewNick)
 		{
 			bool retVal = false;
-			if (this._UserList.ContainsKey((object)_User.ToLower()))
+			if (this._UserList.ContainsKey(_User.ToLower()))
 			{
 				User _UserClass = (User)this._UserList[_User.ToLower()];
 				ListBox channelUserList = this.mainForm.windowControl.GetListBox(this._Name.ToLower() + "¦" + this._Server);
@@ -226,25 +226,25 @@ namespace IRC
 					// The old display text has to be removed before Nick changes, because
 					// ChannelNick is rebuilt from Nick. Afterwards "@Bob" could no longer be found
 					// once it had become "@Alice".
-					if (channelUserList.Items.Contains((object)_UserClass.ChannelNick))
+					if (channelUserList.Items.Contains(_UserClass.ChannelNick))
 					{
-						channelUserList.Items.Remove((object)_UserClass.ChannelNick);
+						channelUserList.Items.Remove(_UserClass.ChannelNick);
 					}
 				}
 				// Rank flags stay as they were, so an operator keeps the "@" under the new nick.
 				_UserClass.Nick = _NewNick;
 				if (channelUserList != null)
 				{
-					if (!channelUserList.Items.Contains((object)_UserClass.ChannelNick))
+					if (!channelUserList.Items.Contains(_UserClass.ChannelNick))
 					{
-						channelUserList.Items.Add((object)_UserClass.ChannelNick);
+						channelUserList.Items.Add(_UserClass.ChannelNick);
 					}
 				}
 				channelUserList = null;
 				// The old key goes first. The indexer then overwrites any entry already stored
 				// under the new nick rather than throwing.
-				this._UserList.Remove((object)_User.ToLower());
-				this._UserList[(object)_NewNick.ToLower()] = (object)_UserClass;
+				this._UserList.Remove(_User.ToLower());
+				this._UserList[_NewNick.ToLower()] = _UserClass;
 				retVal = true;
 			}
 			return retVal;

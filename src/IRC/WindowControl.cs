@@ -1476,7 +1476,7 @@ namespace IRC
                 }
                 
                 // Becomes an MDI child of the main form. AttachDetachWindow can later detach it.
-                form.MdiParent = (MainForm)mainForm;
+                form.MdiParent = mainForm;
                 form.Controls.Add(tsc);
                 form.Controls.Add(txt);
                 if (!isServer)
@@ -2389,7 +2389,7 @@ namespace IRC
                     {
                         form.Visible = false;
                         form.ShowInTaskbar = false;
-                        form.MdiParent = (MainForm)mainForm;
+                        form.MdiParent = mainForm;
                     }
                     else
                     {
