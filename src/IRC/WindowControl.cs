@@ -507,7 +507,7 @@ namespace IRC
                         {
                             // The form is found by key in Windows because the insert position
                             // depends on the toolstrip order.
-                            idx = GetArrayObjectFromString(cString);
+                            idx = GetWindowIndex(cString);
                             if (idx > -1)
                             {
                                 Form f = (Form)Windows[idx];
@@ -550,7 +550,7 @@ namespace IRC
                         }
                         else if (cString.StartsWith("!"))
                         {
-                            idx = GetArrayObjectFromString(cString);
+                            idx = GetWindowIndex(cString);
                             if (idx > -1)
                             {
                                 Form f = (Form)Windows[idx];
@@ -580,7 +580,7 @@ namespace IRC
                         }
                         else if (cNick != "")
                         {
-                            idx = GetArrayObjectFromString(cString);
+                            idx = GetWindowIndex(cString);
                             if (idx > -1)
                             {
                                 Form f = (Form)Windows[idx];
@@ -610,7 +610,7 @@ namespace IRC
                 {
                     // The form that was selected as a tab becomes the active window. Its toolstrip
                     // label is drawn sunken, and every other label is drawn flat.
-                    idx = GetArrayObjectFromString(aName);
+                    idx = GetWindowIndex(aName);
                     if (idx > -1)
                     {
                         Form f = (Form)Windows[idx];
@@ -654,11 +654,11 @@ namespace IRC
         }
 
         /// <summary>
-        /// Returns the object instance in the array using the name of the object
+        /// Returns the index of the window in Windows using the name of the window
         /// </summary>
-        /// <param name="_Name">Name of the object</param>
-        /// <returns>Object instance</returns>
-        private int GetArrayObjectFromString(string _Name)
+        /// <param name="_Name">Name of the window</param>
+        /// <returns>Index, or -1 if no window has that name</returns>
+        private int GetWindowIndex(string _Name)
         {
             int Output = -1;
             Form cf;
@@ -1333,12 +1333,12 @@ namespace IRC
             		// Let's try to add the tabs in the correct order
             		// ==================================================
             		bool isFound = false;
-                    int notify = -1;
+                    int lastInGroup = -1;
                     // Walks the tabs in order. A server tab whose name matches _Element2 starts
                     // its group. Each channel or private tab after it moves the insert point, and
                     // any other server tab ends the group. So the new tab lands after the last
                     // window of its own server. Example: [srvA, #a, srvB] with _Element2 srvA
-                    // gives notify 1, and the tab is inserted at 2.
+                    // gives lastInGroup 1, and the tab is inserted at 2.
                     for (int i = 0; i < tabControl.TabPages.Count; i++)
                     {
 	                    if (!tabControl.TabPages[i].Name.ToLower().StartsWith("#") && !tabControl.TabPages[i].Name.ToLower().StartsWith("!"))
@@ -1346,7 +1346,7 @@ namespace IRC
 	                        if (tabControl.TabPages[i].Name.ToLower() == _Element2.ToLower())
 	                        {
 	                        	isFound = true;
-	                        	notify = i;
+	                        	lastInGroup = i;
 	                        }
 	                        else 
 	                        {
@@ -1357,14 +1357,14 @@ namespace IRC
 	                    {
 	                        if (isFound)
 	                        {
-	                            notify = i;
+	                            lastInGroup = i;
 	                        }
 	                    }
                     }
                     // A channel or private tab is only inserted when its server tab was found.
-                    if (notify != -1) 
+                    if (lastInGroup != -1) 
                     {
-                        tabControl.TabPages.Insert(notify + 1, tab);
+                        tabControl.TabPages.Insert(lastInGroup + 1, tab);
                     }
                 }
                 else 
@@ -1486,7 +1486,7 @@ namespace IRC
             		// Let's try to add the Label up to the correct place
             		// ==================================================
             		bool isFound = false;
-                    int notify = -1;
+                    int lastInGroup = -1;
                     // Same grouping scan as for tabs, over toolstrip buttons. Separators are
                     // skipped but still count toward the index. The Windows list and the toolstrip
                     // are both inserted at that index, so the two are expected to stay in step.
@@ -1504,7 +1504,7 @@ namespace IRC
                                 	{
                                 		if (isFound)
                                     	{
-                                   		    notify = i;
+                                   		    lastInGroup = i;
                                     	}
                                 	}
 	                                else 
@@ -1512,7 +1512,7 @@ namespace IRC
         	                            if (tab2.Name.ToLower() == _Element2.ToLower())
             	                        {
                 	                        isFound = true;
-                    	                    notify = i;
+                    	                    lastInGroup = i;
                         	            }
     	                            }
         	                    }
@@ -1520,19 +1520,19 @@ namespace IRC
                 	        }
                     	}
                     }
-                    if (notify != -1) 
+                    if (lastInGroup != -1) 
                     {
                         // The insert index is clamped so it stays within Windows.Count. If it
                         // would pass the end, the form goes one place earlier instead.
-                        if (notify + 1 <= Windows.Count)
+                        if (lastInGroup + 1 <= Windows.Count)
                         {
-                            Windows.Insert(notify + 1, form);
-                            mainForm.toolStrip1.Items.Insert(notify + 1, toolstrip);
+                            Windows.Insert(lastInGroup + 1, form);
+                            mainForm.toolStrip1.Items.Insert(lastInGroup + 1, toolstrip);
                         }
                         else 
                         {
-                            Windows.Insert(notify, form);
-                            mainForm.toolStrip1.Items.Insert(notify, toolstrip);
+                            Windows.Insert(lastInGroup, form);
+                            mainForm.toolStrip1.Items.Insert(lastInGroup, toolstrip);
                         }
                     }
                     else 
@@ -1606,7 +1606,7 @@ namespace IRC
                 // The button is removed before the form, so no label stays behind that points at a
                 // disposed form.
                 RemoveStripItem(_Name.ToLower());
-                int num = GetArrayObjectFromString(_Name.ToLower());
+                int num = GetWindowIndex(_Name.ToLower());
                 if (num > -1 && num < Windows.Count)
                 {
                     Form form = (Form)Windows[num];
@@ -1735,7 +1735,7 @@ namespace IRC
             else
             {
                 string output = null;
-                int num = GetArrayObjectFromString(_Name);
+                int num = GetWindowIndex(_Name);
                 if (num > -1)
                 {
                     Form form = (Form)Windows[num];
@@ -1776,7 +1776,7 @@ namespace IRC
             }
             else
             {
-                int num = GetArrayObjectFromString(_Name);
+                int num = GetWindowIndex(_Name);
                 if (num > -1)
                 {
                     Form form = (Form)Windows[num];
@@ -1828,7 +1828,7 @@ namespace IRC
             }
             else
             {
-                int num = GetArrayObjectFromString(_Name);
+                int num = GetWindowIndex(_Name);
                 if (num > -1)
                 {
                     Form form = (Form)Windows[num];
@@ -2004,7 +2004,7 @@ namespace IRC
             }
             else
             {
-                int num = GetArrayObjectFromString(_Name);
+                int num = GetWindowIndex(_Name);
                 if (num > -1)
                 {
                     Form form = (Form)Windows[num];
@@ -2082,7 +2082,7 @@ namespace IRC
             }
             else
             {
-                int num = GetArrayObjectFromString(_Name);
+                int num = GetWindowIndex(_Name);
                 if (num > -1)
                 {
                     Form form = (Form)Windows[num];
@@ -2122,7 +2122,7 @@ namespace IRC
             }
             else
             {
-                int num = GetArrayObjectFromString(_Name);
+                int num = GetWindowIndex(_Name);
                 if (num > -1)
                 {
                     Form form = (Form)Windows[num];
@@ -2170,7 +2170,7 @@ namespace IRC
             }
             else
             {
-                int num = GetArrayObjectFromString(_Name);
+                int num = GetWindowIndex(_Name);
                 if (num > -1)
                 {
                     Form form = (Form)Windows[num];
@@ -2227,7 +2227,7 @@ namespace IRC
                 }
                 else
                 {
-                    int num = GetArrayObjectFromString(_Name);
+                    int num = GetWindowIndex(_Name);
                     if (num > -1)
                     {
                         Form form = (Form)Windows[num];
@@ -2276,7 +2276,7 @@ namespace IRC
             }
             else
             {
-                int num = GetArrayObjectFromString(_Name);
+                int num = GetWindowIndex(_Name);
                 if (num > -1)
                 {
                     Form form = (Form)Windows[num];
@@ -2306,12 +2306,12 @@ namespace IRC
             if (mainForm.UseTabs)
             {
                 // In tab mode the page key lookup is used. In window mode the lookup is
-                // GetArrayObjectFromString, which ignores case.
+                // GetWindowIndex, which ignores case.
                 return tabControl.TabPages.ContainsKey(_Name);
             }
             else
             {
-                int num = GetArrayObjectFromString(_Name);
+                int num = GetWindowIndex(_Name);
                 if (num > -1)
                 {
                     return true;
@@ -2376,7 +2376,7 @@ namespace IRC
                 // Do not use the WindowMenu
                 return;
             }
-            int num = GetArrayObjectFromString(_Name);
+            int num = GetWindowIndex(_Name);
             if (num > -1)
             {
                 Form form = (Form)Windows[num];
@@ -2503,7 +2503,7 @@ namespace IRC
         /// <param name="_Name">Name of window</param>
         public void FlashWindow(string _Name)
         {
-            int num = GetArrayObjectFromString(_Name);
+            int num = GetWindowIndex(_Name);
             if (num > -1)
             {
                 Form form = (Form)Windows[num];
@@ -2863,7 +2863,7 @@ namespace IRC
                     // other button selects that window.
                     if (label.Name == GetSelectedWindow())
                     {
-                        int num = GetArrayObjectFromString(label.Name);
+                        int num = GetWindowIndex(label.Name);
                         if (num > -1)
                         {
                             Form form = (Form)Windows[num];
@@ -2970,7 +2970,7 @@ namespace IRC
             MenuItem iMenu = (MenuItem)Sender;
             if (iMenu != null)
             {
-                int num = GetArrayObjectFromString(iMenu.Name);
+                int num = GetWindowIndex(iMenu.Name);
                 if (num > -1)
                 {
                     Form form = (Form)Windows[num];
@@ -2997,7 +2997,7 @@ namespace IRC
             MenuItem iMenu = (MenuItem)Sender;
             if (iMenu != null)
             {
-                int num = GetArrayObjectFromString(iMenu.Name);
+                int num = GetWindowIndex(iMenu.Name);
                 if (num > -1)
                 {
                     Form form = (Form)Windows[num];
@@ -3028,7 +3028,7 @@ namespace IRC
             MenuItem iMenu = (MenuItem)Sender;
             if (iMenu != null)
             {
-                int num = GetArrayObjectFromString(iMenu.Name);
+                int num = GetWindowIndex(iMenu.Name);
                 if (num > -1)
                 {
                     Form form = (Form)Windows[num];
@@ -3050,7 +3050,7 @@ namespace IRC
             MenuItem iMenu = (MenuItem)Sender;
             if (iMenu != null)
             {
-                int num = GetArrayObjectFromString(iMenu.Name);
+                int num = GetWindowIndex(iMenu.Name);
                 // Next and Previous move within the Windows list and stop at either end; they do
                 // not wrap.
                 if (num > -1 && num + 1 >= 0 && num + 1 <= Windows.Count - 1)
@@ -3075,7 +3075,7 @@ namespace IRC
             MenuItem iMenu = (MenuItem)Sender;
             if (iMenu != null)
             {
-                int num = GetArrayObjectFromString(iMenu.Name);
+                int num = GetWindowIndex(iMenu.Name);
                 if (num > -1 && num - 1 >= 0 && num - 1 <= Windows.Count - 1)
                 {
                     Form form = (Form)Windows[num - 1];
@@ -3098,7 +3098,7 @@ namespace IRC
             MenuItem iMenu = (MenuItem)Sender;
             if (iMenu != null)
             {
-                int num = GetArrayObjectFromString(iMenu.Name);
+                int num = GetWindowIndex(iMenu.Name);
                 if (num > -1)
                 {
                     Form form = (Form)Windows[num];
@@ -3122,7 +3122,7 @@ namespace IRC
             MenuItem iMenu = (MenuItem)Sender;
             if (iMenu != null)
             {
-                int num = GetArrayObjectFromString(iMenu.Name);
+                int num = GetWindowIndex(iMenu.Name);
                 if (num > -1)
                 {
                     Form form = (Form)Windows[num];
@@ -3255,7 +3255,7 @@ namespace IRC
                     return;
                 }
                 // The item name is the window key set in AddWindow.
-                int num = GetArrayObjectFromString(im.Name.ToLower());
+                int num = GetWindowIndex(im.Name.ToLower());
                 if (num > -1)
                 {
                     Form form = (Form)Windows[num];
