@@ -2614,7 +2614,7 @@ namespace IRC
         }
 
         /// <summary>
-        /// Used to stop tab key going any further than the bitbox
+        /// Used to stop tab key going any further than the input box
         /// </summary>
         /// <param name="Sender">Object</param>
         /// <param name="e">Event</param>
