@@ -58,8 +58,9 @@ namespace IRC {
 			DefaultQuitMsg = s.DefaultQuitMsg;
 			MsgFont = s.MsgFont;
 			
-			// 0-15 are the IRC colours; 16-30 the client's own: line kinds (16 replies, 17 plain, 21 events),
-			// the message box (22), captions (23-26), member lists (27-28) and the text boxes (29-30).
+			// 0-15 are the IRC colours; 16-30 the client's own: line kinds (16 replies, 17 plain, 18 own,
+			// 19 actions, 20 notices and CTCP, 21 events), the message box (22), captions (23-26),
+			// member lists (27-28) and the text boxes (29-30).
 			int[] rgb = { 0xFFFFFF, 0x000000, 0x00007F, 0x009300, 0xFF0000, 0x7F0000, 0x9C009C, 0xFC7F00,
 				0xFFFF00, 0x00FC00, 0x009393, 0x00FFFF, 0x0000FC, 0xFF00FF, 0x7F7F7F, 0xD2D2D2,
 				0x7F7F7F, 0x000000, 0x00007F, 0x9C009C, 0x7F0000, 0x009300, 0xFFFFFF, 0x000000,
